@@ -87,36 +87,37 @@ namespace SYROFEN
                 }
 
 
-                // Just write the bytes from the incoming data stream (e.Buffer) into the receiveBuffer.
+                // A read may hold several packets, or part of one or of its 4-byte length; each
+                // packet is delivered alone once all its bytes are in.
                 int dataIndex = 0;
-                if (this.dataSizeToReceive == -1)
+                while (dataIndex < e.BytesTransferred)
                 {
-                   byte[] sizeBuffer = new byte[4]; 
-                   Buffer.BlockCopy(e.Buffer, 0, sizeBuffer, 0, 4);
-                   this.dataSizeToReceive = BitConverter.ToInt32(sizeBuffer, 0);
-                   dataIndex = 4;
-                }
+                    if (this.dataSizeToReceive == -1)
+                    {
+                        // The length is gathered in receiveBuffer until its 4 bytes are in.
+                        int sizeBytes = Math.Min(4 - (int)this.receiveBuffer.Length, e.BytesTransferred - dataIndex);
+                        this.receiveBuffer.Write(e.Buffer, dataIndex, sizeBytes);
+                        dataIndex += sizeBytes;
+                        if (this.receiveBuffer.Length < 4)
+                            break;
+                        this.dataSizeToReceive = BitConverter.ToInt32(this.receiveBuffer.ToArray(), 0);
+                        this.receiveBuffer = new MemoryStream();
+                    }
 
-                // Get the number of bytes read and write them
+                    // Get the number of bytes of this packet in the read and write them
+                    int dataBytes = Math.Min(this.dataSizeToReceive - (int)this.receiveBuffer.Length, e.BytesTransferred - dataIndex);
+                    this.receiveBuffer.Write(e.Buffer, dataIndex, dataBytes);
+                    dataIndex += dataBytes;
 
-                if (e.BytesTransferred - dataIndex >= 0)
-                {
-                    this.receiveBuffer.Write(e.Buffer, dataIndex, e.BytesTransferred - dataIndex);
-                }
-                else
-                {
-                    Disconnect();
-                    return;
-                }
+                    // Checking against the total dataSizeToReceive, not the buffer length
+                    if (this.receiveBuffer.Length >= this.dataSizeToReceive)
+                    {
+                        if (this.DataReceived != null)
+                            this.DataReceived(this, this.receiveBuffer.ToArray());
 
-                // Checking against the total dataSizeToReceive, not the buffer length
-                if (this.receiveBuffer.Length >= this.dataSizeToReceive)
-                {
-                  if (this.DataReceived != null)
-                        this.DataReceived(this, this.receiveBuffer.ToArray());
-
-                   this.dataSizeToReceive = -1;
-                   this.receiveBuffer = new MemoryStream();
+                        this.dataSizeToReceive = -1;
+                        this.receiveBuffer = new MemoryStream();
+                    }
                 }
 
                 ReceiveData();

@@ -114,8 +114,8 @@ namespace SYROFEN.Components
                 // finds is skipped.
                 actionMarkerIDs.Add(markerEachInfo.patt_id);
                 // Advances by the managed size of one entry, assuming the native array uses the
-                // same layout. The cast through int truncates pointers on a 64-bit process.
-                ptrNum = (IntPtr)((int)ptrNum + Marshal.SizeOf(markerEachInfo));
+                // same layout.
+                ptrNum = ptrNum + Marshal.SizeOf(markerEachInfo);
             }
 
             /* Subscribe camera update handler for camera transformation update. */

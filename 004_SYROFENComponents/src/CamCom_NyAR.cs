@@ -38,7 +38,7 @@ namespace SYROFEN.Components
             int num3 = 0;
             for (int i = this.camVideoInfo.Height - 1; i >= 0; i--)
             {
-                Marshal.Copy((IntPtr) (((int) buffer) + num3), this.vidBuffer, num2, num);
+                Marshal.Copy((IntPtr) (buffer + num3), this.vidBuffer, num2, num);
                 num2 -= num;
                 num3 += num;
             }

@@ -219,7 +219,7 @@ namespace SYROFEN.Visual
 
             FileStream strm;
 
-            foreach (SceneNode node in Core.Instance.SceneData.Actions)
+            foreach (ActSceneNode node in Core.Instance.SceneData.Actions)
             {
                 am = new ActionMarker();
                 strm = new FileStream(node.ModelPath, FileMode.Open);
