@@ -180,12 +180,7 @@ namespace ARTKPManagedWrapper
         {
             Tracker t = Get(tracker);
             lock (inView) t.Detected = new List<KeyValuePair<string, float[]>>(inView);
-            foreach (KeyValuePair<string, float[]> marker in t.Detected)
-            {
-                if (t.Patterns.Contains(marker.Key))
-                    return t.Detected.Count;
-            }
-            return 0;
+            return t.Detected.Exists(m => t.Patterns.Contains(m.Key)) ? t.Detected.Count : 0;
         }
 
         /// <summary>
