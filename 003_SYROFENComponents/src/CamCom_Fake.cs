@@ -37,8 +37,10 @@ namespace SYROFEN.Components
         /// </summary>
         void fakeTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            if (_cameraUpdateHandler != null)
-                _cameraUpdateHandler(vidBuffer);
+            // Read once, so an unsubscribe on another thread can't leave a null to invoke.
+            Coordinator.CameraUpdateHandler handler = _cameraUpdateHandler;
+            if (handler != null)
+                handler(vidBuffer);
         }
 
         public override string[] GetCamNames()

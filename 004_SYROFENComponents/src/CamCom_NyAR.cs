@@ -31,8 +31,9 @@ namespace SYROFEN.Components
         /// </summary>
         public void OnBuffer(CaptureDevice sender, double sampleTime, nint buffer, int bufferLen)
         {
-            // Row size assumes 4 bytes per pixel; a 640-wide frame gives 2560 bytes per row.
-            int num = this.camVideoInfo.Width * 4;
+            // Row size is the stride from the reported bit depth; a 640-wide 32-bit frame gives
+            // 2560 bytes per row.
+            int num = this.camVideoInfo.Stride;
             // Destination starts at the last row: for 480 rows, 2560 * 479 = 1226240.
             int num2 = num * (this.camVideoInfo.Height - 1);
             int num3 = 0;
@@ -42,9 +43,11 @@ namespace SYROFEN.Components
                 num2 -= num;
                 num3 += num;
             }
-            if (this.CameraUpdateEventHandler != null)
+            // Read once, so an unsubscribe on another thread can't leave a null to invoke.
+            Coordinator.CameraUpdateHandler handler = this.CameraUpdateEventHandler;
+            if (handler != null)
             {
-                this.CameraUpdateEventHandler(this.vidBuffer);
+                handler(this.vidBuffer);
             }
         }
 
@@ -80,10 +83,10 @@ namespace SYROFEN.Components
             this.camVideoInfo.Bits = this.currentDevice.video_bit_count;
             this.camVideoInfo.Width = this.currentDevice.video_width;
             this.camVideoInfo.Height = this.currentDevice.video_height;
-            // Bytes per row from the reported bit depth, e.g. 640 * 32 / 8 = 2560; only matches
-            // the copy loop when Bits is 32.
+            // Bytes per row from the reported bit depth, e.g. 640 * 32 / 8 = 2560, as the copy loop
+            // reads them; a 24-bit device gives 24-bit RGB frames.
             this.camVideoInfo.Stride = (this.camVideoInfo.Width * this.camVideoInfo.Bits) / 8;
-            this.camVideoInfo.VideoPixelFormat = PixelFormat.Format32bppRgb;
+            this.camVideoInfo.VideoPixelFormat = (this.camVideoInfo.Bits == 24) ? PixelFormat.Format24bppRgb : PixelFormat.Format32bppRgb;
             this.vidBuffer = new byte[this.camVideoInfo.Height * this.camVideoInfo.Stride];
         }
 
