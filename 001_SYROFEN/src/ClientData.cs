@@ -70,9 +70,11 @@ namespace SYROFEN
 
             socketArgs.Completed += new EventHandler<SocketAsyncEventArgs>(OnDataReceived);
 
+            // A receive that completes at once is processed on a pool thread, so that
+            // ProcessData and ReceiveData don't recurse on one stack.
             if (!this.TCPSocket.ReceiveAsync(socketArgs))
             {
-                ProcessData(socketArgs);
+                System.Threading.ThreadPool.QueueUserWorkItem(state => OnDataReceived(this, socketArgs));
             }
         }
 
@@ -136,6 +138,7 @@ namespace SYROFEN
         protected void OnDataReceived(object sender, SocketAsyncEventArgs e)
         {
             ProcessData(e);
+            e.Dispose();
         }
 
 
@@ -161,8 +164,9 @@ namespace SYROFEN
 
             socketArgs.Completed += new EventHandler<SocketAsyncEventArgs>(this.DataSent);
 
-            // No result checks
-            this.TCPSocket.SendAsync(socketArgs);
+            // A send that completes at once raises no Completed event, so its result is checked here.
+            if (!this.TCPSocket.SendAsync(socketArgs))
+                DataSent(this, socketArgs);
         }
 
         /// <summary>
@@ -176,6 +180,7 @@ namespace SYROFEN
             {
                 Disconnect();
             }
+            e.Dispose();
         }
 
         /// <summary>

@@ -22,10 +22,10 @@ namespace SYROFEN
                 {
                     Directory.CreateDirectory(DirectoryName);
                     // DirectoryName must be set before activating, since the folder is created
-                    // relative to the current directory. hh is a 12-hour clock, so 02:05 and 14:05
-                    // both give 0205. A file with the same name is overwritten.
-                    string filename = string.Format("{0}\\{1}\\log_{1}_{2}_{3}.txt",Directory.GetCurrentDirectory(), DirectoryName, DateTime.Today.ToString("ddMMyyyy"), DateTime.Now.ToString("hhmm"));
-                    logFile = new StreamWriter(filename);
+                    // relative to the current directory. A file with the same name, from a start
+                    // in the same minute, is appended to.
+                    string filename = string.Format("{0}\\{1}\\log_{1}_{2}_{3}.txt",Directory.GetCurrentDirectory(), DirectoryName, DateTime.Today.ToString("ddMMyyyy"), DateTime.Now.ToString("HHmm"));
+                    logFile = new StreamWriter(filename, true);
                     // Each line reaches disk at once, even if Close is never called.
                     logFile.AutoFlush = true;
                 }

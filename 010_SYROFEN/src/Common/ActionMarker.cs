@@ -83,10 +83,12 @@ namespace SYROFEN.Common
             Counter++;
             // Lock an object
             SceneNode locked = Client.Core.Instance.GetCollision(MatrixUtil.GetMatrixFromWPF(SNode.Model3D.Transform.Value));
-            if (locked == null) return;
+            // With no node under the marker the count is dropped, so the next node it finds,
+            // even the same one, is counted from zero.
+            if (locked == null) { LockedNode = null; return; }
             // A non-empty Locker means another participant holds the node, so the countdown
             // neither starts nor advances toward a grab here.
-            if (locked.Locker.Length > 0) return; // Somebody else is holding it
+            if (locked.Locker.Length > 0) { LockedNode = null; return; } // Somebody else is holding it
             // Hovering over a different node restarts the count, so the three seconds must be
             // spent over one node without a break.
             if (locked != lockedNode)

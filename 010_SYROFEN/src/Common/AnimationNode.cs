@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml.Linq;
 
 namespace SYROFEN.Common
@@ -34,16 +35,15 @@ namespace SYROFEN.Common
         }
 
         /// <summary>
-        /// The target, x, y and z attributes are all required. The numbers are parsed with the
-        /// current culture, so a decimal comma or point in the file must match that culture or the
-        /// parse fails.
+        /// The target, x, y and z attributes are all required. The numbers are written with a
+        /// decimal point, which is read the same in every culture.
         /// </summary>
         public void LoadNode(XElement ele)
         {
             Target = ele.Attribute("target").Value;
-            X = double.Parse(ele.Attribute("x").Value);
-            Y = double.Parse(ele.Attribute("y").Value);
-            Z = double.Parse(ele.Attribute("z").Value);
+            X = double.Parse(ele.Attribute("x").Value, CultureInfo.InvariantCulture);
+            Y = double.Parse(ele.Attribute("y").Value, CultureInfo.InvariantCulture);
+            Z = double.Parse(ele.Attribute("z").Value, CultureInfo.InvariantCulture);
         }
     }
 }

@@ -22,7 +22,7 @@ namespace SYROFEN.Visual
     /// </summary>
     public partial class PresentWindow : Window, IPresenter
     {
-        private Dictionary<int, ActionMarker> actions;
+        private Dictionary<int, ActionMarker> actions = new Dictionary<int, ActionMarker>();
         private SceneNode rootSceneNode;
         private DateTime previousTime;
         private int currentAnimationFrame;
@@ -180,7 +180,7 @@ namespace SYROFEN.Visual
         /// <param name="node"></param>
         protected void PrepareSceneNode(SceneNode node)
         {
-            FileStream strm = new FileStream(node.ModelPath, FileMode.Open);
+            FileStream strm = new FileStream(node.ModelPath, FileMode.Open, FileAccess.Read);
             node.Model3D = (ModelVisual3D)XamlReader.Load(strm);
             strm.Close();
             ModelContainer.Children.Add(node.Model3D);
@@ -222,7 +222,7 @@ namespace SYROFEN.Visual
             foreach (ActSceneNode node in Core.Instance.SceneData.Actions)
             {
                 am = new ActionMarker();
-                strm = new FileStream(node.ModelPath, FileMode.Open);
+                strm = new FileStream(node.ModelPath, FileMode.Open, FileAccess.Read);
                 node.Model3D = (ModelVisual3D)XamlReader.Load(strm);
                 strm.Close();
                 HideModel(node.Model3D);
@@ -252,6 +252,7 @@ namespace SYROFEN.Visual
         protected void PresentWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             Core.Instance.MyData.ClientDisconnected -= new ClientData.ClientDisconnectedHandler(OnDisconnectedFromServer);
+            Core.Instance.MyData.DataReceived -= new ClientData.DataReceivedHandler(OnDataReceived);
             this.ModelContainer = null;
                 // Disconnect is called only while the socket reports connected, so closing after a
                 // server drop does not disconnect twice.
@@ -333,8 +334,9 @@ namespace SYROFEN.Visual
             Logger.Instance.Log("Start animation - "+animationName);
             try
             {
-                // State is reset before each start. A new animation reuses these fields, but any
-                // timer from an earlier start keeps running.
+                // State is reset before each start. A new animation reuses these fields, and the
+                // timer of an earlier start is stopped.
+                if (animationTimer != null) animationTimer.Stop();
                 animationTimeElapsed = 0;
                 previousTime = DateTime.Now;
                 currentAnimationFrame = 0;
@@ -362,10 +364,11 @@ namespace SYROFEN.Visual
                     currentNode.TransformMatrix = tempMatrix;
                 }
 
-                // System.Timers.Timer fires on pool threads, so the handler writes TransformMatrix
-                // off the UI thread. The timer is referenced only by its own event.
-                System.Timers.Timer animationTimer = new System.Timers.Timer(50);
-                animationTimer.Elapsed += new System.Timers.ElapsedEventHandler(animationTimer_Elapsed);
+                // A DispatcherTimer ticks on the UI thread, which also reads and writes the nodes'
+                // TransformMatrix for marker updates and network packets.
+                animationTimer = new System.Windows.Threading.DispatcherTimer();
+                animationTimer.Interval = TimeSpan.FromMilliseconds(50);
+                animationTimer.Tick += new EventHandler(animationTimer_Elapsed);
                 animationTimer.Start();
             }
             catch (Exception e)
@@ -377,7 +380,8 @@ namespace SYROFEN.Visual
 
         private double animationTimeElapsed = 0;
         private ArrayList currentAnimationSet = null;
-        protected void animationTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        private System.Windows.Threading.DispatcherTimer animationTimer = null;
+        protected void animationTimer_Elapsed(object sender, EventArgs e)
         {
             try
             {
@@ -397,7 +401,7 @@ namespace SYROFEN.Visual
                     if (currentAnimationFrame >= currentAnimationSet.Count - 1)
                     {
                         isFinalLoop = true;
-                        (sender as System.Timers.Timer).Stop();
+                        (sender as System.Windows.Threading.DispatcherTimer).Stop();
                         Logger.Instance.Log("Animation stopped.");
                     }
                 }
@@ -448,7 +452,7 @@ namespace SYROFEN.Visual
             }
             catch (Exception)
             {
-                (sender as System.Timers.Timer).Stop();
+                (sender as System.Windows.Threading.DispatcherTimer).Stop();
                 Logger.Instance.Log("Animation stopped.");
             }
         }
@@ -476,6 +480,7 @@ namespace SYROFEN.Visual
                     BitmapSource source = BitmapSource.Create(
                         info.Width, info.Height, g.DpiX, g.DpiY, format,
                         null, buffer, info.Stride);
+                    g.Dispose();
 
                     VideoBrush.ImageSource = source;
 
