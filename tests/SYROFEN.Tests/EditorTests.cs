@@ -1,6 +1,7 @@
 extern alias editor;
 
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using Xunit;
@@ -26,6 +27,23 @@ namespace SYROFEN.Tests
             AnimationNode[] last = frames[1].Nodes.Cast<AnimationNode>().ToArray();
             Assert.Equal(new[] { "Box", "Lid" }, last.Select(n => n.Target));
             Assert.Equal(new[] { 10.0, -5.0, 1.5 }, new[] { last[0].X, last[0].Y, last[0].Z });
+
+            // The editor and the client read the same decimal points on a decimal-comma machine.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                KeyFrame frame = new KeyFrame();
+                frame.LoadNode(set.Elements("KeyFrame").Last());
+                global::SYROFEN.Common.KeyFrame clientFrame = new global::SYROFEN.Common.KeyFrame();
+                clientFrame.LoadNode(set.Elements("KeyFrame").Last());
+                Assert.Equal(new[] { 2.5, 1.5, 2.5, 1.5 }, new[] { frame.TSec, ((AnimationNode)frame.Nodes[0]).Z,
+                    clientFrame.TSec, ((global::SYROFEN.Common.AnimationNode)clientFrame.Nodes[0]).Z });
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             XElement broken = XElement.Parse("<KeyFrame tsec='1.00'><AnimationNode target='Box' x='1' y='2' /></KeyFrame>");
             Assert.ThrowsAny<Exception>(() => new KeyFrame().LoadNode(broken));

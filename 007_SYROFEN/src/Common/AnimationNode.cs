@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml.Linq;
 
 namespace SYROFEN.Common
@@ -38,14 +39,14 @@ namespace SYROFEN.Common
 
         /// <summary>
         /// All four attributes are required. A missing one throws NullReferenceException.
-        /// double.Parse uses the current culture and throws FormatException on text it cannot read.
+        /// double.Parse reads a decimal point in any culture and throws FormatException on text it cannot read.
         /// </summary>
         public void LoadNode(XElement ele)
         {
             this.Target = ele.Attribute("target").Value;
-            this.X = double.Parse(ele.Attribute("x").Value);
-            this.Y = double.Parse(ele.Attribute("y").Value);
-            this.Z = double.Parse(ele.Attribute("z").Value);
+            this.X = double.Parse(ele.Attribute("x").Value, CultureInfo.InvariantCulture);
+            this.Y = double.Parse(ele.Attribute("y").Value, CultureInfo.InvariantCulture);
+            this.Z = double.Parse(ele.Attribute("z").Value, CultureInfo.InvariantCulture);
         }
     }
 }

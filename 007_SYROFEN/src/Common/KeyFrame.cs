@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Xml.Linq;
 
 namespace SYROFEN.Common
@@ -31,9 +32,9 @@ namespace SYROFEN.Common
         /// </summary>
         public void LoadNode(XElement ele)
         {
-            // Parsing uses the current culture and throws when the attribute is missing or not a
-            // number.
-            this.TSec = double.Parse(ele.Attribute("tsec").Value);
+            // The file always holds a decimal point, whatever the culture; parsing throws when the
+            // attribute is missing or not a number.
+            this.TSec = double.Parse(ele.Attribute("tsec").Value, CultureInfo.InvariantCulture);
             foreach (XElement an in ele.Elements("AnimationNode"))
             {
                 AnimationNode aNode = new AnimationNode();

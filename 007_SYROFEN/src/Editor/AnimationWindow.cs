@@ -22,6 +22,8 @@ namespace SYROFEN.Editor
             this.InitializeComponent();
             this.Loaded += new RoutedEventHandler(this.AnimationWindow_Loaded);
             this.animationTimer = new System.Windows.Threading.DispatcherTimer(TimeSpan.FromSeconds(0.01), System.Windows.Threading.DispatcherPriority.Normal, OnAnimationTicks, this.Dispatcher);
+            // This constructor starts the timer at once; it runs only from Play on.
+            this.animationTimer.Stop();
             this.isAnimating = false;
         }
 
@@ -29,9 +31,11 @@ namespace SYROFEN.Editor
         {
             // Play advances the current time text by 0.01 s per tick. The TextChanged handler then
             // moves the slider and recomputes positions.
-            double time = double.Parse(this.CurrentTimeTextBox.Text);
+            // Text that does not parse counts as 0, and the end time is the slider's maximum, as
+            // the TextChanged handlers take them.
+            double.TryParse(this.CurrentTimeTextBox.Text, out double time);
             time += 0.01;
-            double max = double.Parse(this.EndTimeTextBox.Text);
+            double max = this.TimelineSlider.Maximum;
             // Clamps to the end time and ends playback, so the final tick lands exactly on the
             // end.
             if (time >= max)
@@ -104,7 +108,7 @@ namespace SYROFEN.Editor
             if (double.TryParse(this.CurrentTimeTextBox.Text, out val))
             {
                 // Out-of-range times snap back to 0 instead of being clamped to the end.
-                if (val < 0.0 || val > double.Parse(this.EndTimeTextBox.Text))
+                if (val < 0.0 || val > this.TimelineSlider.Maximum)
                     val = 0.0;
             }
 
@@ -185,7 +189,9 @@ namespace SYROFEN.Editor
                 // slot is overwritten on reset and on manual edits, so the group must have at
                 // least five children.
                 this.sceneNodes[node] = Vector3D.Add(new Vector3D(firstAn.X, firstAn.Y, firstAn.Z), Vector3D.Multiply(ratio, moveVector));
-                (node.Model3D.Transform as Transform3DGroup).Children[4] = new TranslateTransform3D(this.sceneNodes[node]);
+                // Nodes without a model keep only the computed position, as in the reset below.
+                if (node.Model3D != null)
+                    (node.Model3D.Transform as Transform3DGroup).Children[4] = new TranslateTransform3D(this.sceneNodes[node]);
             }
         }
 
@@ -210,7 +216,7 @@ namespace SYROFEN.Editor
             // Stops playback first so the timer cannot move the current time while it is read.
             this.PauseButton_Click(null, null);
             KeyFrame kfToAddNodes = null;
-            double time = double.Parse(this.CurrentTimeTextBox.Text);
+            double.TryParse(this.CurrentTimeTextBox.Text, out double time);
             System.Collections.ObjectModel.ObservableCollection<KeyFrame> keyFrames = (System.Collections.ObjectModel.ObservableCollection<KeyFrame>)this.KeyFrameListBox.ItemsSource;
             foreach (KeyFrame kf in keyFrames)
             {
@@ -227,7 +233,11 @@ namespace SYROFEN.Editor
             {
                 kfToAddNodes = new KeyFrame();
                 kfToAddNodes.TSec = time;
-                keyFrames.Add(kfToAddNodes);
+                // Inserted in time order, which the searches and the end time rely on.
+                int index = 0;
+                while (index < keyFrames.Count && keyFrames[index].TSec < time)
+                    index++;
+                keyFrames.Insert(index, kfToAddNodes);
             }
             
             foreach (KeyValuePair<SceneNode, Vector3D> node in this.sceneNodes)
@@ -256,9 +266,8 @@ namespace SYROFEN.Editor
                     canRollback = true;
                 }
 
-                // Adds the signed differences per axis, so a move of +1 on X and -1 on Y sums to
-                // zero and is not captured.
-                if (an.X - node.Value.X + an.Y - node.Value.Y + an.Z - node.Value.Z != 0.0)
+                // A change on any axis is captured.
+                if (an.X != node.Value.X || an.Y != node.Value.Y || an.Z != node.Value.Z)
                 {
                     AnimationNode anmToAdd = new AnimationNode();
                     anmToAdd.Target = node.Key.Name;
@@ -437,7 +446,8 @@ namespace SYROFEN.Editor
             Vector3D v = new Vector3D(x, y, z);
             SceneNode n = this.SceneNodeTreeView.SelectedItem as SceneNode;
             this.sceneNodes[n] = v;
-            (n.Model3D.Transform as Transform3DGroup).Children[4] = new TranslateTransform3D(v);
+            if (n.Model3D != null)
+                (n.Model3D.Transform as Transform3DGroup).Children[4] = new TranslateTransform3D(v);
         }
     }
 }

@@ -20,10 +20,19 @@ namespace SYROFEN.Editor
 
         /// <summary>
         /// Setting DialogResult closes the dialog and makes ShowDialog return true, and the caller
-        /// then reads the fields.
+        /// then reads the fields, so the dialog stays open until every vector box holds a number.
         /// </summary>
         private void ApplyButton_Click(object sender, RoutedEventArgs e)
         {
+            double number;
+            foreach (TextBox box in new TextBox[] { TranslationXTextBox, TranslationYTextBox, TranslationZTextBox, ScaleXTextBox, ScaleYTextBox, ScaleZTextBox, RotationXTextBox, RotationYTextBox, RotationZTextBox })
+            {
+                if (!double.TryParse(box.Text, out number))
+                {
+                    MessageBox.Show("Invalid number", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
+            }
             DialogResult = true;
         }
 
@@ -35,7 +44,13 @@ namespace SYROFEN.Editor
             bool? result = openFileDialog.ShowDialog();
             if (result != null && result == true)
             {
-                // The chosen file is expected under the program folder; Length+1 also drops the
+                // Models are loaded from the program folder only, so a file outside it is refused.
+                if (!openFileDialog.FileName.StartsWith(System.IO.Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                {
+                    MessageBox.Show("The model file must be inside the program folder.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
+                // The chosen file is under the program folder; Length+1 also drops the
                 // separator, so C:\Game\Models\a.xaml with folder C:\Game (7 chars) gives
                 // Models\a.xaml.
                 string modelFilePath = openFileDialog.FileName.Substring(

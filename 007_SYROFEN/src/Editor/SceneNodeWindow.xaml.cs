@@ -47,6 +47,17 @@ namespace SYROFEN.Editor
             if (sceneNode == null)
                 return;
 
+            // Nothing is changed unless every vector box holds a number.
+            double number;
+            foreach (TextBox box in new TextBox[] { TranslationXTextBox, TranslationYTextBox, TranslationZTextBox, ScaleXTextBox, ScaleYTextBox, ScaleZTextBox, RotationXTextBox, RotationYTextBox, RotationZTextBox })
+            {
+                if (!double.TryParse(box.Text, out number))
+                {
+                    MessageBox.Show("Invalid number", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
+            }
+
             sceneNode.Name = NameTextBox.Text;
             sceneNode.ModelPath = ModelFileTextBox.Text;
 
@@ -157,6 +168,12 @@ namespace SYROFEN.Editor
             bool? result = openFileDialog.ShowDialog();
             if (result != null && result == true)
             {
+                // Models are loaded from the program folder only, so a file outside it is refused.
+                if (!openFileDialog.FileName.StartsWith(System.IO.Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                {
+                    MessageBox.Show("The model file must be inside the program folder.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
                 // Same conversion as in NewChildNodeWindow: the path becomes relative to the
                 // program folder, with forward slashes.
                 string modelFilePath = openFileDialog.FileName.Substring(

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
+using SYROFEN.Editor.Common;
 
 namespace SYROFEN.Editor
 {
@@ -22,6 +23,12 @@ namespace SYROFEN.Editor
             if (this.NameTextBox.Text.Length <= 0)
             {
                 MessageBox.Show("Animation name cannot be blank.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
+            // The sets are keyed by name, so a name in use would make adding the set throw.
+            if (Core.Instance.SceneData.Animations.ContainsKey(this.NameTextBox.Text))
+            {
+                MessageBox.Show("An animation set with this name already exists.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Windows.Media.Media3D;
 using System.Xml.Linq;
 
@@ -103,7 +104,7 @@ namespace SYROFEN.Editor.Common
 
         private static Vector3D LoadVector(XElement ele)
         {
-            return new Vector3D(double.Parse(ele.Attribute("x").Value), double.Parse(ele.Attribute("y").Value), double.Parse(ele.Attribute("z").Value));
+            return new Vector3D(double.Parse(ele.Attribute("x").Value, CultureInfo.InvariantCulture), double.Parse(ele.Attribute("y").Value, CultureInfo.InvariantCulture), double.Parse(ele.Attribute("z").Value, CultureInfo.InvariantCulture));
         }
     }
 }

@@ -9,6 +9,7 @@ using _3DTools;
 using System.Windows.Markup;
 using System.IO;
 using System.Diagnostics;
+using System.Globalization;
 using SYROFEN.Editor.Common;
 
 namespace SYROFEN.Editor.Visual
@@ -78,9 +79,8 @@ namespace SYROFEN.Editor.Visual
         /// </summary>
         public void PrepareSceneNode(SceneNode node, ModelVisual3D parent)
         {
-            FileStream fs = new FileStream(GetModelFullPath(node.ModelPath), System.IO.FileMode.Open);
-            node.Model3D = (ModelVisual3D)XamlReader.Load(fs);
-            fs.Close();
+            using (FileStream fs = new FileStream(GetModelFullPath(node.ModelPath), System.IO.FileMode.Open, FileAccess.Read))
+                node.Model3D = (ModelVisual3D)XamlReader.Load(fs);
 
             // Transform setup
             Transform3DGroup transGrp = new Transform3DGroup();
@@ -226,7 +226,7 @@ namespace SYROFEN.Editor.Visual
                 {
                     System.Xml.Linq.XElement keyElem = new System.Xml.Linq.XElement("KeyFrame");
                     // tsec is rounded to two decimals, so 1.234 is saved as "1.23".
-                    keyElem.Add(new System.Xml.Linq.XAttribute("tsec", key.TSec.ToString("0.00")));
+                    keyElem.Add(new System.Xml.Linq.XAttribute("tsec", key.TSec.ToString("0.00", CultureInfo.InvariantCulture)));
 
                     foreach (SYROFEN.Common.AnimationNode animNode in key.Nodes)
                     {
@@ -256,22 +256,22 @@ namespace SYROFEN.Editor.Visual
             nodeElement.Add(new System.Xml.Linq.XAttribute("name", sceneNode.Name));
 
             System.Xml.Linq.XElement scaleElement = new System.Xml.Linq.XElement("Scale");
-            // ToString() formats with the current culture.
-            scaleElement.Add(new System.Xml.Linq.XAttribute("x", sceneNode.Scale.X.ToString()));
-            scaleElement.Add(new System.Xml.Linq.XAttribute("y", sceneNode.Scale.Y.ToString()));
-            scaleElement.Add(new System.Xml.Linq.XAttribute("z", sceneNode.Scale.Z.ToString()));
+            // Numbers are written with a decimal point in every culture, as the loaders read them.
+            scaleElement.Add(new System.Xml.Linq.XAttribute("x", sceneNode.Scale.X.ToString(CultureInfo.InvariantCulture)));
+            scaleElement.Add(new System.Xml.Linq.XAttribute("y", sceneNode.Scale.Y.ToString(CultureInfo.InvariantCulture)));
+            scaleElement.Add(new System.Xml.Linq.XAttribute("z", sceneNode.Scale.Z.ToString(CultureInfo.InvariantCulture)));
             nodeElement.Add(scaleElement);
 
             System.Xml.Linq.XElement transElement = new System.Xml.Linq.XElement("Translate");
-            transElement.Add(new System.Xml.Linq.XAttribute("x", sceneNode.Translation.X.ToString()));
-            transElement.Add(new System.Xml.Linq.XAttribute("y", sceneNode.Translation.Y.ToString()));
-            transElement.Add(new System.Xml.Linq.XAttribute("z", sceneNode.Translation.Z.ToString()));
+            transElement.Add(new System.Xml.Linq.XAttribute("x", sceneNode.Translation.X.ToString(CultureInfo.InvariantCulture)));
+            transElement.Add(new System.Xml.Linq.XAttribute("y", sceneNode.Translation.Y.ToString(CultureInfo.InvariantCulture)));
+            transElement.Add(new System.Xml.Linq.XAttribute("z", sceneNode.Translation.Z.ToString(CultureInfo.InvariantCulture)));
             nodeElement.Add(transElement);
 
             System.Xml.Linq.XElement rotElement = new System.Xml.Linq.XElement("Rotate");
-            rotElement.Add(new System.Xml.Linq.XAttribute("x", sceneNode.Rotation.X.ToString()));
-            rotElement.Add(new System.Xml.Linq.XAttribute("y", sceneNode.Rotation.Y.ToString()));
-            rotElement.Add(new System.Xml.Linq.XAttribute("z", sceneNode.Rotation.Z.ToString()));
+            rotElement.Add(new System.Xml.Linq.XAttribute("x", sceneNode.Rotation.X.ToString(CultureInfo.InvariantCulture)));
+            rotElement.Add(new System.Xml.Linq.XAttribute("y", sceneNode.Rotation.Y.ToString(CultureInfo.InvariantCulture)));
+            rotElement.Add(new System.Xml.Linq.XAttribute("z", sceneNode.Rotation.Z.ToString(CultureInfo.InvariantCulture)));
             nodeElement.Add(rotElement);
 
             System.Xml.Linq.XElement childrenElement = new System.Xml.Linq.XElement("Children");
