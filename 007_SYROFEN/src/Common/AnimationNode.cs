@@ -39,7 +39,8 @@ namespace SYROFEN.Common
 
         /// <summary>
         /// All four attributes are required. A missing one throws NullReferenceException.
-        /// double.Parse reads a decimal point in any culture and throws FormatException on text it cannot read.
+        /// double.Parse reads a decimal point in any culture and throws FormatException on text it
+        /// cannot read.
         /// </summary>
         public void LoadNode(XElement ele)
         {
